@@ -44,13 +44,14 @@ namespace KsoRcausBD
         }
 
         /// <summary>
-        /// Each call replaces the channel and keeps the arguments, which InicializaServer reuses
-        /// when it reconnects.
+        /// Each call aborts the previous channel, replaces it and keeps the arguments, which
+        /// InicializaServer reuses when it reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKsoRcausWCF>(valueA, valueB).Channel;
         }
 

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using KsoRcausBD;
 using KsoRcausServer;
 using Midas;
@@ -72,6 +73,17 @@ public class KsoRcausTests : IDisposable
         Assert.Equal(1, kso.ProgramLogin(new object[] { "admin", "wrong" }, out dataOut, out error));
         Assert.Equal("Invalid user or password", error);
         Login();
+        Assert.Equal(new object[] { "admin" }, dataOut);
+        // Set_Appserver releases the previous session, so the server keeps taking new ones.
+        var reconnects = Task.Run(() =>
+        {
+            for (int i = 0; i < 12; i++)
+            {
+                kso.Set_Appserver("localhost", port.ToString());
+                Login();
+            }
+        });
+        Assert.True(reconnects.Wait(TimeSpan.FromSeconds(30)));
         Assert.Equal(new object[] { "admin" }, dataOut);
     }
 
