@@ -12,7 +12,7 @@ namespace KsoRcausBD
     [Guid("92BDAE65-7F90-44B0-947D-C4AAFEB1AD0E")]
     public interface IKsoRcaus
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// Returns the server's login code. A result of 1 means a failed login.

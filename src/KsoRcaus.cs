@@ -20,8 +20,8 @@ namespace KsoRcausBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         //Mensaje, en caso que ocurra el timeout del servidor
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
@@ -36,7 +36,7 @@ namespace KsoRcausBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Only a result of 1 counts as a failed login here. A communication failure inside
             // ProgramLogin returns 0, so it does not throw at this point.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -47,12 +47,12 @@ namespace KsoRcausBD
         /// Each call aborts the previous channel, replaces it and keeps the arguments, which
         /// InicializaServer reuses when it reconnects.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKsoRcausWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKsoRcausWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
