@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Dispatcher;
 using KactusDiscovery;
 
 using Midas;
@@ -19,7 +17,7 @@ namespace KsoRcausBD
         private IKsoRcausWCF com;
         private object g_data_in;
         private object g_data_out;
-        private string g_Txterror;
+        private string g_txtError;
         private string g_host;
         private string g_port;
 
@@ -39,8 +37,8 @@ namespace KsoRcausBD
             Set_Appserver(g_host, g_port);
             // Only a result of 1 counts as a failed login here. A communication failure inside
             // ProgramLogin returns 0, so it does not throw at this point.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
-                throw (new COMException(g_Txterror));
+            if (ProgramLogin(g_data_in, out g_data_out, out g_txtError) == 1)
+                throw new COMException(g_txtError);
         }
 
         /// <summary>
@@ -113,7 +111,7 @@ namespace KsoRcausBD
 
             // The service expects an array. A single value, including the "" that replaced DBNull
             // above, is wrapped in a one-element array. For example, 5 becomes { 5 }.
-            object[] sParams = (Params is object[] && !(Params is DBNull)) ? (object[])Params : new object[] { Params };
+            object[] sParams = Params is object[] ? (object[])Params : new object[] { Params };
 
             try
             {
@@ -372,8 +370,7 @@ namespace KsoRcausBD
         {
             try
             {
-                DateTime fecha = com.BuscarFechaServidor();
-                return fecha;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException FEx)
             {
@@ -459,8 +456,7 @@ namespace KsoRcausBD
             try
             {
                 object[] pDataInput = (object[])pDataIN;
-                int iRetorno = com.GenerarRMT(pDataInput);
-                return iRetorno;
+                return com.GenerarRMT(pDataInput);
             }
             catch (FaultException FEx)
             {
