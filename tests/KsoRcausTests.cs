@@ -74,14 +74,14 @@ public class KsoRcausTests : IDisposable
         Assert.Equal("Invalid user or password", error);
         Login();
         Assert.Equal(new object[] { "admin" }, dataOut);
-        // Set_Appserver releases the previous session, so the server keeps taking new ones.
+        // Set_Appserver drops the channel it replaces, a logged-in one and then an unused one.
+        // The server waits for the first message of each connection before it takes the next,
+        // so an unused channel left open would keep the last login from being served.
         var reconnects = Task.Run(() =>
         {
-            for (int i = 0; i < 12; i++)
-            {
-                kso.Set_Appserver("localhost", port.ToString());
-                Login();
-            }
+            kso.Set_Appserver("localhost", port.ToString());
+            kso.Set_Appserver("localhost", port.ToString());
+            Login();
         });
         Assert.True(reconnects.Wait(TimeSpan.FromSeconds(30)));
         Assert.Equal(new object[] { "admin" }, dataOut);
